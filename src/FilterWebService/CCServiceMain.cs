@@ -13,6 +13,8 @@ using System.Security.Cryptography;
 using System.Globalization;
 using log4net; 
 
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace FilterWebService
 {
     [WebService(Namespace = "http://tempuri.org/")]
@@ -908,6 +910,7 @@ namespace FilterWebService
             foreach (string parm in parms)
                 _parms.Add(new TMySqlPrmItemN.TMySqlPrmItem(parm));
 
+            _parms.Sort(new PrmSortObj());
 
             return _parms;
         }
@@ -1092,7 +1095,7 @@ namespace FilterWebService
 
         private string GetConnString(byte _what)
         {
-            WebAlvitoSecurity.TripleDesClss tripDec = new WebAlvitoSecurity.TripleDesClss(false, "<TRIPLEDES_KEY>", "<TRIPLEDES_IV>");
+            WebAlvitoSecurity.TripleDesClss tripDec = new WebAlvitoSecurity.TripleDesClss(false, "LrWX+VRcU233AFCuV2uoPvoIZEfCtAxh", "AocZE87Veqo=");
 
             string ConnstrPattern;
 
