@@ -75,7 +75,12 @@ namespace FilterWebService.Tests
             return Call("MySqlExecuteScalar", Ssl, P("_sql", sql), P("_version", version)).Value;
         }
 
-        static string Day(DateTime time)
+        static string StopPageCount(string pgm)
+        {
+            return Scalar(Filter, "select count(*) from wstoppage where pagePgm = '" + pgm + "'");
+        }
+
+        static string SqlTime(DateTime time)
         {
             return time.ToString("yyyy-MM-dd HH:mm:ss");
         }
@@ -83,7 +88,7 @@ namespace FilterWebService.Tests
         static void SeedServerUser(string table, string guid, int installType, DateTime stamp, DateTime installDate, int days, string disk)
         {
             Seed(Filter, "insert into " + table + " (dbGuid, dbInstallType, dbDateTimeStamp, dbinstallDate, dbLicenceDays, dbDiskSerial2, dbMacId, dbRemoteIp) values (?g, ?t, ?s, ?i, ?d, ?k, ?m, ?r)",
-                Row("?g", guid, "?t", installType, "?s", Day(stamp), "?i", Day(installDate), "?d", days, "?k", disk, "?m", "mac-" + guid, "?r", "ip-" + guid));
+                Row("?g", guid, "?t", installType, "?s", SqlTime(stamp), "?i", SqlTime(installDate), "?d", days, "?k", disk, "?m", "mac-" + guid, "?r", "ip-" + guid));
         }
 
         static void SeedClientUser(string guid, string disk)
@@ -179,9 +184,9 @@ namespace FilterWebService.Tests
             Assert.Equal("127.0.0.1", (string)data.Element("Table").Element("pagehttpcode"));
             Assert.InRange((DateTime)data.Element("Table").Element("pagedatetime"), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
 
-            Assert.Equal("2", Scalar(Filter, "select count(*) from wstoppage where pagePgm = '" + pgm + "'"));
+            Assert.Equal("2", StopPageCount(pgm));
             Assert.Equal("0", Call("MySqlExecuteCommonQuery", Ssl, P("_sql", "delete from wstoppage where pagePgm = '" + pgm + "'"), P("_version", Filter)).Value);
-            Assert.Equal("0", Scalar(Filter, "select count(*) from wstoppage where pagePgm = '" + pgm + "'"));
+            Assert.Equal("0", StopPageCount(pgm));
 
             Func<string, string> database = version => XElement.Parse(Call("MySqlExecuteReader", Ssl, P("_sql", "select database() as db"), P("_parm", ""), P("_version", version)).Value).Element("Table").Element("db").Value;
             Assert.Equal("usewebaynet", database(Filter));
@@ -193,7 +198,7 @@ namespace FilterWebService.Tests
         {
             string pgm = Guid.NewGuid().ToString();
             Assert.Equal("-1", NonQuery(Filter, "insert into wstoppage (pagePgm) values (?p); insert into nosuchtable values (?p)", Row("?p", pgm)));
-            Assert.Equal("0", Scalar(Filter, "select count(*) from wstoppage where pagePgm = '" + pgm + "'"));
+            Assert.Equal("0", StopPageCount(pgm));
             Assert.Equal("-1", NonQuery(Filter, "insert into wstoppage (pagePgm) values (?p)", "?p " + pgm));
         }
 
@@ -202,7 +207,7 @@ namespace FilterWebService.Tests
         {
             string pgm = Guid.NewGuid().ToString();
             DateTime newest = DateTime.Now.AddYears(50);
-            Seed(TiB, "insert into uyarisayfasi (zaman, sayfa) values (?z, ?s)", Row("?z", Day(newest), "?s", "new-" + pgm), Row("?z", Day(newest.AddDays(-1)), "?s", "old-" + pgm));
+            Seed(TiB, "insert into uyarisayfasi (zaman, sayfa) values (?z, ?s)", Row("?z", SqlTime(newest), "?s", "new-" + pgm), Row("?z", SqlTime(newest.AddDays(-1)), "?s", "old-" + pgm));
             Seed(Filter, "insert into wstoppage (pagePgm, pagehttpcode) values (?p, ?c)", Row("?p", pgm, "?c", "stop-" + pgm));
 
             Assert.Equal("new-" + pgm, Field(Call("GetTUrl", Ssl, P("_pgm", pgm), P("_version", "t")), "upagehttpcode"));
