@@ -167,7 +167,7 @@ namespace FilterWebService.Tests
 
             Assert.Equal("ip-" + guid, Field(Call("SCheckUserExists", Ssl, User(guid, "", 1), P("_fromwhere", 10)), "UsRemoteIp"));
             Assert.Equal(guid, Field(Call("SCheckUserExists", Ssl, User("", "disk-" + guid, 1, "mac-" + guid), P("_fromwhere", 13)), "UsGuid"));
-            Assert.Equal(guid, Field(Call("CheckUserExists", User("", "disk-" + guid, 1, "mac-" + guid), P("_fromwhere", 13)), "UsGuid"));
+            Assert.Null(Field(Call("CheckUserExists", User("", "disk-" + guid, 1, "mac-" + guid), P("_fromwhere", 13)), "UsGuid"));
             Assert.Equal("server-" + guid, Field(Call("ClientUserExists", Ssl, User(guid, "", 1), P("_fromwhere", 10)), "UsServerGuid"));
             Assert.Equal("ip-" + guid, Call("GetServerIP", Ssl, P("_guid", guid), P("usSetupType", 1), P("_version", "t")).Value);
         }
@@ -200,6 +200,8 @@ namespace FilterWebService.Tests
             Assert.Equal("-1", NonQuery(Filter, "insert into wstoppage (pagePgm) values (?p); insert into nosuchtable values (?p)", Row("?p", pgm)));
             Assert.Equal("0", StopPageCount(pgm));
             Assert.Equal("-1", NonQuery(Filter, "insert into wstoppage (pagePgm) values (?p)", "?p " + pgm));
+            Assert.Equal("-1", NonQuery(Filter, "insert into wstoppage (pagePgm) values (?p)", Row("?x", pgm), Row("?p", pgm)));
+            Assert.Equal("1", StopPageCount(pgm));
         }
 
         [Fact]
@@ -253,6 +255,10 @@ namespace FilterWebService.Tests
         {
             WebAlvitoSecurity.TripleDesClss tripDes = new WebAlvitoSecurity.TripleDesClss(true, null, null);
             Assert.Equal("Secret 123", tripDes.DecryptString(tripDes.Encrypt("Secret 123")));
+            WebAlvitoSecurity.TripleDesClss other = new WebAlvitoSecurity.TripleDesClss(true, null, null);
+            other.Key = tripDes.Key;
+            other.IV = tripDes.IV;
+            Assert.Equal("Şifre пароль", other.DecryptString(tripDes.Encrypt("Şifre пароль")));
             Assert.Equal(new byte[] { 0, 15, 171, 255 }, tripDes.HexToByte(tripDes.ByteToHex(new byte[] { 0, 15, 171, 255 })));
         }
     }

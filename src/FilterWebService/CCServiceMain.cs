@@ -128,7 +128,7 @@ namespace FilterWebService
 
         private bool CheckUser(TSslRecord sslRec)
         { 
-            bool ret = sslRec.sslUser.Equals("My Proxy User") & sslRec.sslPassword.Equals("My Proxy PassWord");
+            bool ret = sslRec.sslUser.Equals(System.Configuration.ConfigurationManager.AppSettings["ProxyUser"]) & sslRec.sslPassword.Equals(System.Configuration.ConfigurationManager.AppSettings["ProxyPassWord"]);
             if (!ret) log.Fatal("Error Check User:"+ sslRec.sslUser);
             return ret;
         }
@@ -156,7 +156,7 @@ namespace FilterWebService
             catch (Exception ex)
             {
                 log.Error("GetUpdFileList Open Connection:" + ex.Message+ " version :"+ _version);
-                return fRecs;
+                return null;
             }
 
             string sqlQuery = "select * from wversions order by udVirtualName,udFileVersion";
@@ -384,17 +384,22 @@ namespace FilterWebService
 
             }
 
-            if (!msqlReader.HasRows)
-                ret = 1;
-            else
+            try
             {
-                msqlReader.Read();
+                if (!msqlReader.HasRows)
+                    ret = 1;
+                else
+                {
+                    msqlReader.Read();
 
-                if (_Usr.usDiskSerial2.CompareTo(msqlReader.GetString(msqlReader.GetOrdinal("dbDiskSerial2"))) != 0)
-                    ret = 3;
+                    if (_Usr.usDiskSerial2.CompareTo(msqlReader.GetString(msqlReader.GetOrdinal("dbDiskSerial2"))) != 0)
+                        ret = 3;
+                }
             }
-
-            con.Close();
+            finally
+            {
+                con.Close();
+            }
             return ret;
         }
 
@@ -471,46 +476,51 @@ namespace FilterWebService
                 return 0;
 
             }
-            if (!msqlReader.HasRows)
+            try
             {
-                ret = 1;
-            }
-            else
-            {
-
-                msqlReader.Read();
-
-
-                byte installType = msqlReader.GetByte(msqlReader.GetOrdinal("dbInstallType"));
-
-                //kiralsayn ise
-                if ((installType == 1) || (installType == 4) || (installType == 7))
+                if (!msqlReader.HasRows)
                 {
-                    if (msqlReader.GetDateTime(msqlReader.GetOrdinal("dbDateTimeStamp")).AddDays(7) < DateTime.Now) //1 haftadan fazla aktif olmamışşsa expired ed
-                    {
-                        ret = 2;
-                    }
+                    ret = 1;
                 }
-                else //normal likans
+                else
                 {
-                    if ((installType == 2) || (installType == 3) || (installType == 5) || (installType == 6))
+
+                    msqlReader.Read();
+
+
+                    byte installType = msqlReader.GetByte(msqlReader.GetOrdinal("dbInstallType"));
+
+                    //kiralsayn ise
+                    if ((installType == 1) || (installType == 4) || (installType == 7))
                     {
-                        if (msqlReader.GetDateTime(msqlReader.GetOrdinal("dbinstallDate")).AddDays(msqlReader.GetInt32(msqlReader.GetOrdinal("dbLicenceDays"))) < DateTime.Now)
+                        if (msqlReader.GetDateTime(msqlReader.GetOrdinal("dbDateTimeStamp")).AddDays(7) < DateTime.Now) //1 haftadan fazla aktif olmamışşsa expired ed
                         {
-                            ret = 4;
+                            ret = 2;
                         }
                     }
-                }
+                    else //normal likans
+                    {
+                        if ((installType == 2) || (installType == 3) || (installType == 5) || (installType == 6))
+                        {
+                            if (msqlReader.GetDateTime(msqlReader.GetOrdinal("dbinstallDate")).AddDays(msqlReader.GetInt32(msqlReader.GetOrdinal("dbLicenceDays"))) < DateTime.Now)
+                            {
+                                ret = 4;
+                            }
+                        }
+                    }
 
-                //lisansı expire edilmemişşse
-                if (ret == 0)
-                {
-                    if (_Usr.usDiskSerial2.CompareTo(msqlReader.GetString(msqlReader.GetOrdinal("dbDiskSerial2"))) != 0)
-                        ret = 3;
+                    //lisansı expire edilmemişşse
+                    if (ret == 0)
+                    {
+                        if (_Usr.usDiskSerial2.CompareTo(msqlReader.GetString(msqlReader.GetOrdinal("dbDiskSerial2"))) != 0)
+                            ret = 3;
+                    }
                 }
             }
-
-            con.Close();
+            finally
+            {
+                con.Close();
+            }
 
             return ret;
         }
@@ -577,7 +587,16 @@ namespace FilterWebService
             comm.CommandText = sqlQuery;
 
 
-            MySqlDataReader msqlReader = comm.ExecuteReader();
+            MySqlDataReader msqlReader;
+            try
+            {
+                msqlReader = comm.ExecuteReader();
+            }
+            catch
+            {
+                con.Close();
+                throw;
+            }
             if (msqlReader.Read())
             {
 
@@ -767,7 +786,16 @@ namespace FilterWebService
             comm.CommandText = sqlQuery;
 
 
-            MySqlDataReader msqlReader = comm.ExecuteReader();
+            MySqlDataReader msqlReader;
+            try
+            {
+                msqlReader = comm.ExecuteReader();
+            }
+            catch
+            {
+                con.Close();
+                throw;
+            }
             if (msqlReader.Read())
             {
                 ret.UsGuid = msqlReader.GetString(msqlReader.GetOrdinal("dbGuid"));
@@ -864,7 +892,6 @@ namespace FilterWebService
 
         }
 
-        [WebMethod]
         public TUserRecord CheckUserExists(TUserRecord _Usr, int _fromwhere)
         {
 
@@ -978,6 +1005,8 @@ namespace FilterWebService
             catch (Exception ex)
             {
                 log.Error("MySqlExecuteReader :" + ex.Message + " sql:" + _sql + " version :" + _version);
+                con.Close();
+                return "MySqlExecuteReader fill<=EXCEPTION=>";
             }
 
             con.Close();
@@ -1020,6 +1049,7 @@ namespace FilterWebService
             try
             {
                 string[] _parms = StrtoArray(_parm);
+                if (_parms.Length > 0) nRec = 0;
 
                 foreach (string parm in _parms)
                 {
@@ -1057,7 +1087,6 @@ namespace FilterWebService
                     {
                         comm.ExecuteNonQuery();
                         myTrans.Commit();
-                        nRec = 0;
                     }
                     catch (MySqlException myEx)
                     {
@@ -1393,7 +1422,7 @@ namespace FilterWebService
             catch (Exception ex)
             {
                 log.Error("GetMainUrlByVers Open Connection:" + ex.Message+ " version :" +_version);
-                return fRecs;
+                return null;
             }
 
             string sqlQuery = String.Format("select uwebAdres,uCategory,utur from wmainurl where uSurum = {0}",_UrlVer);

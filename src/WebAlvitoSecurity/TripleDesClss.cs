@@ -32,11 +32,13 @@ namespace WebAlvitoSecurity
             tDes = new TripleDESCryptoServiceProvider();
             tDes.Key = pKey;
             tDes.IV = pIV;
+            _Key = tDes.Key;
+            _IV = tDes.IV;
         }
 
         public Byte[] Encrypt(string strData)
         {
-            Byte[] byteData = System.Text.Encoding.ASCII.GetBytes(strData);
+            Byte[] byteData = System.Text.Encoding.UTF8.GetBytes(strData);
             return this.Encrypt(byteData);
         }
 
@@ -65,7 +67,7 @@ namespace WebAlvitoSecurity
             byte[] decryptedBytes = new byte[msDecrypted.Length];
             msDecrypted.Read(decryptedBytes, 0, Convert.ToInt32(msDecrypted.Length));
             csDecrypted.Close();
-            return System.Text.Encoding.ASCII.GetString(decryptedBytes);
+            return System.Text.Encoding.UTF8.GetString(decryptedBytes);
         }
 
         public Byte[] Decrypt(Byte[] data)
@@ -87,6 +89,7 @@ namespace WebAlvitoSecurity
             set
             {
                 _Key = value;
+                tDes.Key = value;
             }
             get
             {
@@ -99,6 +102,7 @@ namespace WebAlvitoSecurity
             set
             {
                 _IV = value;
+                tDes.IV = value;
             }
             get
             {
