@@ -263,7 +263,6 @@ namespace FilterWebService
                 con.Close();
                 return null;
             }
-            int i = 0;
             TFileRecord fRec = new TFileRecord();
             fRec.uFileSize = 0;
 
@@ -309,8 +308,6 @@ namespace FilterWebService
                 try
                 { fRec.uTestFileSize = msqlReader.GetInt32(msqlReader.GetOrdinal("udTestFileSize")); }
                 catch { fRec.uTestFileSize = 0; }
-
-                i++;
 
             }
             msqlReader.Close();
@@ -1174,11 +1171,9 @@ namespace FilterWebService
             {
                 MySqlCommand comm = new MySqlCommand(_sql, con);
                 comm.CommandType = CommandType.Text;
-                string _strnRec;
                 try
                 {
-                    _strnRec = comm.ExecuteScalar().ToString();
-                    nRec = Int32.Parse(_strnRec);
+                    nRec = Int32.Parse(comm.ExecuteScalar().ToString());
                 }
                 catch (MySqlException myEx)
                 {
