@@ -127,9 +127,7 @@ namespace WebAlvitoSecurity
             {
                 sb.AppendFormat("{0:X2}", b);
             }
-            string hex = sb.ToString();
-            sb = null;
-            return hex;
+            return sb.ToString();
         }
     }
 }
